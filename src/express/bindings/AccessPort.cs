@@ -1,0 +1,356 @@
+namespace kdrive.express.bindings
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
+
+    public partial class AccessPort : IDisposable
+    {
+        /// <summary>
+        /// Cdecl must match the native side; a mismatch corrupts the stack on every telegram.
+        /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private unsafe delegate void CallbackDelegate(byte* telegram, uint telegram_len);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private unsafe delegate void NotificationCallbackDelegate(int ap, uint e, void* user_data);
+        public delegate void TelegramEventHandler(object sender, byte[] telegram);
+        public delegate void NotificationEventHandler(object sender, AccessPortEvent e);
+
+        /// <summary>
+        /// Delegates are kept in fields so the collector cannot free them while native code still
+        /// holds their pointers.
+        /// </summary>
+        private  AccessPort.CallbackDelegate callbackDelegate_;
+        private  AccessPort.NotificationCallbackDelegate notificationCallbackDelegate_;
+        /// <summary>
+        /// A key of zero means no telegram callback is registered.
+        /// </summary>
+        private int key_;
+        private int ap_;
+        private static int maxTelegramLength;
+        private static int maxDataLength;
+        private static int maxAdditionalIndividualAddresses;
+        private static int maxIpDevices;
+
+        //
+        // constructor
+        //
+        public AccessPort()
+        {
+            key_ = 0;
+            // The native side returns -1 when it cannot create a port; that is turned into error
+            // code 7 and passed to validate.
+            ap_ = kdrive_ap_create();
+            int result;
+            
+            if (ap_ != -1)
+            {
+                result = 0;
+            }
+            else
+            {
+                result = 7;
+            }
+            validate(result);
+            // Events are hooked at construction so connection notices arrive even before a port is
+            // opened.
+            connectNotificationCallback();
+
+        }
+
+        private void destroy()
+        {
+            releaseResources();
+        }
+        // logical property getters and setters
+        public int GetId()
+        {
+            return ap_;
+        }
+
+        //
+        // set keyring
+        //
+        public void SetKeyring(Keyring keyring)
+        {
+            int keyringId = keyring.GetId();
+            // KeepAlive keeps this object alive until the native call returns, so finalisation
+            // cannot release the port mid-call.
+            validate(kdrive_ap_set_keyring(ap_, keyringId)); GC.KeepAlive((object)this);
+        }
+
+        public int EnumerateUsb()
+        {
+            // Returns the number of USB interfaces found; OpenUsb takes an index below this count.
+            uint ret = kdrive_ap_enum_usb(ap_);
+            GC.KeepAlive((object)this);
+            return (int)ret;
+        }
+
+        //
+        // open USB tunneling
+        //
+        public void OpenUsb(int interfaceIndex)
+        {
+            // The telegram callback is attached only once the open succeeds, so a failed open
+            // leaves nothing registered.
+            if (validate(kdrive_ap_open_usb(ap_, (uint)interfaceIndex)))
+            {
+                connectCallback();
+            }
+        }
+
+        public KnxNetIpDeviceDescription ReadIpDeviceInfo(string address, string interfaceAddress)
+        {
+            // Port 0 selects the default port.
+            return ReadIpDeviceInfo(address, /*default port*/ 0, interfaceAddress);
+        }
+
+        public KnxNetIpDeviceDescription ReadIpDeviceInfo(string address, int port)
+        {
+            return ReadIpDeviceInfo(address, port, /*no specific interface*/ null);
+        }
+
+        public KnxNetIpDeviceDescription ReadIpDeviceInfo(string address)
+        {
+            return ReadIpDeviceInfo(address, /*default port*/ 0, /*no specific interface*/ null);
+        }
+
+        //
+        // open IP tunneling
+        //
+        public void OpenIpTunneling(string address)
+        {
+            OpenIpTunneling(address, 0);
+        }
+
+        public void SetTunnelingPortUserId(int userId)
+        {
+            // The value is cut to one byte; only 0 to 255 pass through unchanged.
+            validate(kdrive_ap_set_ip_tunn_user_id(ap_, (byte)userId)); GC.KeepAlive((object)this);
+        }
+
+        public void SetTunnelingPortRequestedIndividualAddress(int address)
+        {
+            // The address is cut to 16 bits.
+            validate(kdrive_ap_set_ip_tunn_requested_ia(ap_, (ushort)address)); GC.KeepAlive((object)this);
+        }
+
+        public unsafe void OpenIpRouting([MarshalAs(UnmanagedType.I1)] bool secured)
+        {
+            // Null multicast and interface arguments leave both choices to the native side.
+            if (validate(kdrive_ap_open_ip_rout(ap_, null, null, secured)))
+            {
+                connectCallback();
+            }
+        }
+
+        //
+        // close access port
+        //
+        public void Close()
+        {
+            // The callback is removed before closing so no telegram reaches a handler after the
+            // port is shut.
+            disconnectCallback();
+            validate(kdrive_ap_close(ap_));
+            GC.KeepAlive(this);
+        }
+
+        //
+        // determine status of the access port
+        //
+        [return: MarshalAs(UnmanagedType.I1)]
+        public bool IsOpen()
+        {
+            bool result;
+            result = (kdrive_ap_is_open(ap_) != false ? true : false);
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        public void GroupValueRead(int address)
+        {
+            // Only the low 16 bits of the group address are sent.
+            validate(kdrive_ap_group_read(ap_, (ushort)address)); GC.KeepAlive((object)this);
+        }
+
+        public void EnableQueue([MarshalAs(UnmanagedType.I1)] bool enabled)
+        {
+            int num;
+
+            if (enabled != false)
+            {
+                num = 1;
+            }
+            else
+            {
+                num = 0;
+            }
+
+            int value = num;
+
+            validate(kdrive_ap_enable_queue(ap_, (sbyte)value != 0)); GC.KeepAlive((object)this);
+        }
+
+        public void SetAccessPortIndividualAddress(int address)
+        {
+            validate(kdrive_ap_set_ind_addr(ap_, (ushort)address));
+            GC.KeepAlive((object)this);
+        }
+
+        public void SetAccessPortTunnelIndividualAddress(int address)
+        {
+            validate(kdrive_ap_set_tunnel_ind_addr(ap_, (ushort)address)); GC.KeepAlive((object)this);
+        }
+
+        public void ConnectPacketTrace()
+        {
+            validate(kdrive_ap_packet_trace_connect(ap_)); GC.KeepAlive((object)this);
+        }
+
+        public void DisconnectPacketTrace()
+        {
+            validate(kdrive_ap_packet_trace_disconnect(ap_)); GC.KeepAlive((object)this);
+        }
+
+        private TelegramEventHandler telegramHandlers_;
+
+        public event TelegramEventHandler TelegramEvent
+        {
+            // Synchronized makes add and remove lock on this instance, so concurrent subscribers
+            // do not lose each other.
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.telegramHandlers_ = (TelegramEventHandler) Delegate.Combine((Delegate)this.telegramHandlers_, (Delegate) value);
+                GC.KeepAlive((object)this);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.telegramHandlers_ = (TelegramEventHandler) Delegate.Remove((Delegate)this.telegramHandlers_, (Delegate) value);
+                GC.KeepAlive((object)this);
+            }
+        }
+
+        [SpecialName]
+        protected void raise_TelegramEvent(object value0, byte[] value1)
+        {
+            // Copying to a local first avoids a race with an unsubscribe between the null check
+            // and the call.
+            TelegramEventHandler e = this.telegramHandlers_;
+            if (e != null)
+            {
+                e(value0, value1);
+            }
+        }
+
+        private NotificationEventHandler notificationHandlers_;
+
+        public event NotificationEventHandler NotificationEvent
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.notificationHandlers_ = (NotificationEventHandler) Delegate.Combine((Delegate)this.notificationHandlers_, (Delegate) value);
+                GC.KeepAlive((object)this);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.notificationHandlers_ = (NotificationEventHandler) Delegate.Remove((Delegate)this.notificationHandlers_, (Delegate) value);
+                GC.KeepAlive((object)this);
+            }
+        }
+
+        [SpecialName]
+        protected void raise_NotificationEvent(object value0, AccessPortEvent value1)
+        {
+            NotificationEventHandler e = this.notificationHandlers_;
+            if (e != null)
+            {
+                e(value0, value1);
+            }
+        }
+
+        private void disconnectCallback()
+        {
+            int key = key_;
+            if (key != 0)
+            {
+                validate(kdrive_ap_remove_telegram_callback(ap_, (uint)key));
+                key_ = 0;
+            }
+        }
+
+        private unsafe void disconnectNotificationCallback()
+        {
+            kdrive_set_event_callback(ap_, null, null);
+            GC.KeepAlive((object)this);
+        }
+
+        private unsafe void onTelegramCallback(byte* telegram, uint telegram_len)
+        {
+            // The native buffer is copied into a managed array, so handlers may keep it after the
+            // callback returns.
+            byte[] bytes = new byte[telegram_len];
+            Marshal.Copy((IntPtr)telegram, bytes, 0, (int)telegram_len);
+            TelegramEventHandler local = this.telegramHandlers_;
+            if (local != null)
+            {
+                local(this, bytes);
+            }
+        }
+
+        private unsafe void onNotificationCallback(int ap, uint e, void* user_data)
+        {
+            AccessPort.NotificationEventHandler local = this.notificationHandlers_;
+            if (local != null)
+            {
+                // The raw event number is cast straight to AccessPortEvent; values outside the
+                // enum still come through.
+                local(this, (AccessPortEvent)(int) e);
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.I1)]
+        private unsafe static bool validate(int e, std.basic_string* strError)
+        {
+            return NativeMethods.validate(e, strError);
+        }
+
+        [return: MarshalAs(UnmanagedType.I1)]
+        private unsafe static bool validate(int e)
+        {
+            return NativeMethods.validate(e);
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.I1)] bool disposing)
+        {
+            releaseResources();
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Fixed limits shared by all ports: 128 bytes per telegram, 60 data bytes, 25 extra
+        /// addresses and 50 IP devices.
+        /// </summary>
+        static AccessPort()
+        {
+            AccessPort.maxTelegramLength = 128;
+            AccessPort.maxDataLength = 60;
+            AccessPort.maxAdditionalIndividualAddresses = 25;
+            AccessPort.maxIpDevices = 50;
+        }
+    }
+}

@@ -1,0 +1,53 @@
+namespace kdrive.express.bindings
+{
+    using System.Runtime.InteropServices;
+
+    public partial class Datapoint
+    {
+        private static int errorMessageLength = 0x80;
+
+
+        /// <summary>
+        /// Values match bit widths: 1 bit for DPT1, 2 for DPT2, 4 for DPT3.
+        /// </summary>
+        public enum Bits
+        {
+            DPT1 = 1,
+            DPT2 = 2,
+            DPT3 = 4
+        }
+
+
+        /// <summary>
+        /// Encodes true as 1 and false as 0 in one byte.
+        /// </summary>
+        public static byte Encode_DPT1([MarshalAs(UnmanagedType.I1)] bool value)
+        {
+            int num;
+
+            if (value != false)
+            {
+                num = 1;
+            }
+            else
+            {
+                num = 0;
+            }
+
+            return (byte)num;
+        }
+
+        /// <summary>
+        /// The values come back through the ref parameters.
+        /// </summary>
+        public static void Decode_DPT11(byte[] groupData, ref int year, ref int month, ref int day)
+        {
+            Decode_DPT11_KNX(groupData, ref year, ref month, ref day);
+        }
+
+        public Datapoint()
+        {
+        }
+    }
+
+}
