@@ -6,6 +6,18 @@ namespace kdrive.express.bindings
     using System.Runtime.ExceptionServices;
     using System.Runtime.InteropServices;
 
+    /// <summary>
+    /// The event numbers the native side raises through the notification callback.
+    /// </summary>
+    public enum AccessPortEvent
+    {
+        Error = 0,
+        Opening = 1,
+        Opened = 2,
+        Closing = 3,
+        Closed = 4
+    }
+
     public partial class AccessPort : IDisposable
     {
         /// <summary>
@@ -319,13 +331,13 @@ namespace kdrive.express.bindings
         [return: MarshalAs(UnmanagedType.I1)]
         private unsafe static bool validate(int e, std.basic_string* strError)
         {
-            return NativeMethods.validate(e, strError);
+            return NativeMethods.CheckResult(e, strError);
         }
 
         [return: MarshalAs(UnmanagedType.I1)]
         private unsafe static bool validate(int e)
         {
-            return NativeMethods.validate(e);
+            return NativeMethods.CheckResult(e);
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -340,6 +352,155 @@ namespace kdrive.express.bindings
             GC.SuppressFinalize(this);
             GC.KeepAlive(this);
         }
+
+        public void OpenIpTunneling(string address, int port)
+        {
+            // Port 0 selects the default port.
+            if (validate(kdrive_ap_open_ip(ap_, address, (ushort)port)))
+            {
+                connectCallback();
+            }
+        }
+
+        public unsafe KnxNetIpDeviceDescription ReadIpDeviceInfo(string address, int port, string interfaceAddress)
+        {
+            IpDeviceInfo info;
+            validate(kdrive_ap_read_ip_device_info(ap_, address, (ushort)port, interfaceAddress, &info));
+            GC.KeepAlive((object)this);
+            KnxNetIpDeviceDescription description = new KnxNetIpDeviceDescription();
+            description.SetIpAddress(new string(info.ipAddress));
+            description.SetNetworkInterface(info.interfaceAddress[0] != 0 ? new string(info.interfaceAddress) : null);
+            description.SetDeviceName(new string(info.deviceName));
+            description.SetIndividualAddress(info.individualAddress);
+            description.SetMacAddress(new ReadOnlySpan<byte>(info.macAddress, 6).ToArray());
+            description.SetSerialNumber(new ReadOnlySpan<byte>(info.serialNumber, 6).ToArray());
+            description.SetProgrammingMode(info.progMode != 0);
+            description.SetSecuritySupported(info.securitySupported != 0);
+            description.SetTunnelingSecure(info.tunnelingSecure != 0);
+            description.SetManagementSecure(info.managementSecure != 0);
+            List<TunnelingSlotInfo> slots = new List<TunnelingSlotInfo>();
+            for (uint i = 0; i < info.slotCount; i++)
+            {
+                slots.Add(new TunnelingSlotInfo(info.slotAddress[i], info.slotStatus[i]));
+            }
+            description.SetTunnelingSlots(slots);
+            return description;
+        }
+
+        private unsafe void connectCallback()
+        {
+            callbackDelegate_ = new CallbackDelegate(onTelegramCallback);
+            uint key;
+            validate(kdrive_ap_register_telegram_callback(ap_, callbackDelegate_, &key));
+            key_ = (int)key;
+        }
+
+        private unsafe void connectNotificationCallback()
+        {
+            notificationCallbackDelegate_ = new NotificationCallbackDelegate(onNotificationCallback);
+            kdrive_set_event_callback(ap_, notificationCallbackDelegate_, null);
+            GC.KeepAlive((object)this);
+        }
+
+        /// <summary>
+        /// Releases the native port once; after that ap_ is -1, so a second call does nothing.
+        /// </summary>
+        private void releaseResources()
+        {
+            if (ap_ != -1)
+            {
+                disconnectCallback();
+                disconnectNotificationCallback();
+                kdrive_ap_release(ap_);
+                ap_ = -1;
+            }
+        }
+
+        /// <summary>
+        /// The native layout of a KNXnet/IP device description; an empty interface address means
+        /// none was given.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private unsafe struct IpDeviceInfo
+        {
+            public fixed sbyte ipAddress[16];
+            public fixed sbyte interfaceAddress[16];
+            public fixed sbyte deviceName[32];
+            public ushort individualAddress;
+            public fixed byte macAddress[6];
+            public fixed byte serialNumber[6];
+            public byte progMode;
+            public byte securitySupported;
+            public byte tunnelingSecure;
+            public byte managementSecure;
+            public fixed ushort slotAddress[8];
+            public fixed ushort slotStatus[8];
+            public uint slotCount;
+        }
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_create();
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_release(int ap);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_set_keyring(int ap, int keyring);
+
+        [DllImport("kdrive")]
+        private static extern uint kdrive_ap_enum_usb(int ap);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_open_usb(int ap, uint iface);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_open_ip(int ap, string address, ushort port);
+
+        [DllImport("kdrive")]
+        private static extern unsafe int kdrive_ap_open_ip_rout(int ap, sbyte* multicastAddress, sbyte* interfaceAddress, [MarshalAs(UnmanagedType.U1)] bool secured);
+
+        [DllImport("kdrive")]
+        private static extern unsafe int kdrive_ap_read_ip_device_info(int ap, string address, ushort port, string interfaceAddress, IpDeviceInfo* info);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_set_ip_tunn_user_id(int ap, byte userId);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_set_ip_tunn_requested_ia(int ap, ushort address);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_close(int ap);
+
+        [DllImport("kdrive")]
+        [return: MarshalAs(UnmanagedType.U1)]
+        private static extern bool kdrive_ap_is_open(int ap);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_group_read(int ap, ushort address);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_enable_queue(int ap, [MarshalAs(UnmanagedType.U1)] bool enabled);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_set_ind_addr(int ap, ushort address);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_set_tunnel_ind_addr(int ap, ushort address);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_packet_trace_connect(int ap);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_packet_trace_disconnect(int ap);
+
+        [DllImport("kdrive")]
+        private static extern unsafe int kdrive_ap_register_telegram_callback(int ap, CallbackDelegate callback, uint* key);
+
+        [DllImport("kdrive")]
+        private static extern int kdrive_ap_remove_telegram_callback(int ap, uint key);
+
+        [DllImport("kdrive")]
+        private static extern unsafe void kdrive_set_event_callback(int ap, NotificationCallbackDelegate callback, void* userData);
 
         /// <summary>
         /// Fixed limits shared by all ports: 128 bytes per telegram, 60 data bytes, 25 extra

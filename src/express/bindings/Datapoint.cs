@@ -45,6 +45,11 @@ namespace kdrive.express.bindings
             Decode_DPT11_KNX(groupData, ref year, ref month, ref day);
         }
 
+        private static void Decode_DPT11_KNX(byte[] groupData, ref int year, ref int month, ref int day)
+        {
+            NativeMethods.CheckResult(NativeMethods.kdrive_dpt_decode_dpt11(groupData, (uint)groupData.Length, ref year, ref month, ref day));
+        }
+
         public Datapoint()
         {
         }

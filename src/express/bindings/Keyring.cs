@@ -29,7 +29,7 @@ namespace kdrive.express.bindings
 
         public void Remove()
         {
-          Module1.kdrive_keyring_remove(keyring_);
+          NativeMethods.kdrive_keyring_remove(keyring_);
           // Reset after removal so a later GetId reports -1 instead of the stale id.
           this.keyring_ = -1;
         }
@@ -41,9 +41,17 @@ namespace kdrive.express.bindings
           ReleaseNative();
         }
 
+        private void ReleaseNative()
+        {
+          if (keyring_ != -1)
+          {
+            this.Remove();
+          }
+        }
+
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         private static bool validate(int keyring) {
-          return Module1.kd(keyring);
+          return NativeMethods.CheckResult(keyring);
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]

@@ -10,7 +10,7 @@ namespace kdrive.express.bindings
         [return: MarshalAs(UnmanagedType.I1)]
         private static bool validate(int e)
         {
-            return NativeMethods.validate(e);
+            return NativeMethods.CheckResult(e);
         }
         public License()
         {

@@ -219,6 +219,22 @@ public partial class ServicePort : IDisposable
 		return a;
 	}
 
+	private unsafe byte[] MemoryBlockRead(int individualAddress, ref int memoryAddress, int number)
+	{
+		// Read in pieces of at most maxDataLength bytes; memoryAddress ends just past the last one.
+		byte[] data = new byte[number];
+		fixed (byte* p = data)
+		{
+			for (int offset = 0; offset < number; offset += maxDataLength)
+			{
+				int length = Math.Min(maxDataLength, number - offset);
+				NativeMethods.CheckResult(NativeMethods.kdrive_sp_memory_read(sp_, (ushort)individualAddress, (ushort)memoryAddress, p + offset, (uint)length));
+				memoryAddress += length;
+			}
+		}
+		return data;
+	}
+
 ///	
 ///	Write new individual address to device. The device must be in programming mode
 ///	
@@ -236,7 +252,7 @@ public partial class ServicePort : IDisposable
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	private static unsafe bool validate(int e, std.ErrorString* strError)
+	private static unsafe bool validate(int e, std.basic_string* strError)
 	{
 		// The error-string pointer is handed on unchanged, and whatever CheckResult returns is
 		// returned here.
@@ -247,6 +263,16 @@ public partial class ServicePort : IDisposable
 	private static bool validate(int e)
 	{
 		return NativeMethods.CheckResult(e);
+	}
+
+	private void Cleanup()
+	{
+		// Close has already released the handle when sp_ is 0.
+		if (sp_ != 0)
+		{
+			NativeMethods.kdrive_sp_release(sp_);
+			sp_ = 0;
+		}
 	}
 
 	[HandleProcessCorruptedStateExceptions]
