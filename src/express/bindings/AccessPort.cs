@@ -55,17 +55,7 @@ namespace kdrive.express.bindings
             // The native side returns -1 when it cannot create a port; that is turned into error
             // code 7 and passed to validate.
             ap_ = kdrive_ap_create();
-            int result;
-            
-            if (ap_ != -1)
-            {
-                result = 0;
-            }
-            else
-            {
-                result = 7;
-            }
-            validate(result);
+            validate(ap_ != -1 ? 0 : 7);
             // Events are hooked at construction so connection notices arrive even before a port is
             // opened.
             connectNotificationCallback();
@@ -90,14 +80,14 @@ namespace kdrive.express.bindings
             int keyringId = keyring.GetId();
             // KeepAlive keeps this object alive until the native call returns, so finalisation
             // cannot release the port mid-call.
-            validate(kdrive_ap_set_keyring(ap_, keyringId)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_set_keyring(ap_, keyringId)); GC.KeepAlive(this);
         }
 
         public int EnumerateUsb()
         {
             // Returns the number of USB interfaces found; OpenUsb takes an index below this count.
             uint ret = kdrive_ap_enum_usb(ap_);
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
             return (int)ret;
         }
 
@@ -141,13 +131,13 @@ namespace kdrive.express.bindings
         public void SetTunnelingPortUserId(int userId)
         {
             // The value is cut to one byte; only 0 to 255 pass through unchanged.
-            validate(kdrive_ap_set_ip_tunn_user_id(ap_, (byte)userId)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_set_ip_tunn_user_id(ap_, (byte)userId)); GC.KeepAlive(this);
         }
 
         public void SetTunnelingPortRequestedIndividualAddress(int address)
         {
             // The address is cut to 16 bits.
-            validate(kdrive_ap_set_ip_tunn_requested_ia(ap_, (ushort)address)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_set_ip_tunn_requested_ia(ap_, (ushort)address)); GC.KeepAlive(this);
         }
 
         public unsafe void OpenIpRouting([MarshalAs(UnmanagedType.I1)] bool secured)
@@ -177,8 +167,7 @@ namespace kdrive.express.bindings
         [return: MarshalAs(UnmanagedType.I1)]
         public bool IsOpen()
         {
-            bool result;
-            result = (kdrive_ap_is_open(ap_) != false ? true : false);
+            bool result = kdrive_ap_is_open(ap_);
             GC.KeepAlive(this);
             return result;
         }
@@ -186,46 +175,33 @@ namespace kdrive.express.bindings
         public void GroupValueRead(int address)
         {
             // Only the low 16 bits of the group address are sent.
-            validate(kdrive_ap_group_read(ap_, (ushort)address)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_group_read(ap_, (ushort)address)); GC.KeepAlive(this);
         }
 
         public void EnableQueue([MarshalAs(UnmanagedType.I1)] bool enabled)
         {
-            int num;
-
-            if (enabled != false)
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
-
-            int value = num;
-
-            validate(kdrive_ap_enable_queue(ap_, (sbyte)value != 0)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_enable_queue(ap_, enabled)); GC.KeepAlive(this);
         }
 
         public void SetAccessPortIndividualAddress(int address)
         {
             validate(kdrive_ap_set_ind_addr(ap_, (ushort)address));
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
 
         public void SetAccessPortTunnelIndividualAddress(int address)
         {
-            validate(kdrive_ap_set_tunnel_ind_addr(ap_, (ushort)address)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_set_tunnel_ind_addr(ap_, (ushort)address)); GC.KeepAlive(this);
         }
 
         public void ConnectPacketTrace()
         {
-            validate(kdrive_ap_packet_trace_connect(ap_)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_packet_trace_connect(ap_)); GC.KeepAlive(this);
         }
 
         public void DisconnectPacketTrace()
         {
-            validate(kdrive_ap_packet_trace_disconnect(ap_)); GC.KeepAlive((object)this);
+            validate(kdrive_ap_packet_trace_disconnect(ap_)); GC.KeepAlive(this);
         }
 
         private TelegramEventHandler telegramHandlers_;
@@ -237,14 +213,14 @@ namespace kdrive.express.bindings
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.telegramHandlers_ = (TelegramEventHandler) Delegate.Combine((Delegate)this.telegramHandlers_, (Delegate) value);
-                GC.KeepAlive((object)this);
+                this.telegramHandlers_ = (TelegramEventHandler)Delegate.Combine(this.telegramHandlers_, value);
+                GC.KeepAlive(this);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.telegramHandlers_ = (TelegramEventHandler) Delegate.Remove((Delegate)this.telegramHandlers_, (Delegate) value);
-                GC.KeepAlive((object)this);
+                this.telegramHandlers_ = (TelegramEventHandler)Delegate.Remove(this.telegramHandlers_, value);
+                GC.KeepAlive(this);
             }
         }
 
@@ -267,14 +243,14 @@ namespace kdrive.express.bindings
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.notificationHandlers_ = (NotificationEventHandler) Delegate.Combine((Delegate)this.notificationHandlers_, (Delegate) value);
-                GC.KeepAlive((object)this);
+                this.notificationHandlers_ = (NotificationEventHandler)Delegate.Combine(this.notificationHandlers_, value);
+                GC.KeepAlive(this);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.notificationHandlers_ = (NotificationEventHandler) Delegate.Remove((Delegate)this.notificationHandlers_, (Delegate) value);
-                GC.KeepAlive((object)this);
+                this.notificationHandlers_ = (NotificationEventHandler)Delegate.Remove(this.notificationHandlers_, value);
+                GC.KeepAlive(this);
             }
         }
 
@@ -290,10 +266,9 @@ namespace kdrive.express.bindings
 
         private void disconnectCallback()
         {
-            int key = key_;
-            if (key != 0)
+            if (key_ != 0)
             {
-                validate(kdrive_ap_remove_telegram_callback(ap_, (uint)key));
+                validate(kdrive_ap_remove_telegram_callback(ap_, (uint)key_));
                 key_ = 0;
             }
         }
@@ -301,7 +276,7 @@ namespace kdrive.express.bindings
         private unsafe void disconnectNotificationCallback()
         {
             kdrive_set_event_callback(ap_, null, null);
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
 
         private unsafe void onTelegramCallback(byte* telegram, uint telegram_len)
@@ -324,7 +299,7 @@ namespace kdrive.express.bindings
             {
                 // The raw event number is cast straight to AccessPortEvent; values outside the
                 // enum still come through.
-                local(this, (AccessPortEvent)(int) e);
+                local(this, (AccessPortEvent)e);
             }
         }
 
@@ -366,7 +341,7 @@ namespace kdrive.express.bindings
         {
             IpDeviceInfo info;
             validate(kdrive_ap_read_ip_device_info(ap_, address, (ushort)port, interfaceAddress, &info));
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
             KnxNetIpDeviceDescription description = new KnxNetIpDeviceDescription();
             description.SetIpAddress(new string(info.ipAddress));
             description.SetNetworkInterface(info.interfaceAddress[0] != 0 ? new string(info.interfaceAddress) : null);
@@ -399,7 +374,7 @@ namespace kdrive.express.bindings
         {
             notificationCallbackDelegate_ = new NotificationCallbackDelegate(onNotificationCallback);
             kdrive_set_event_callback(ap_, notificationCallbackDelegate_, null);
-            GC.KeepAlive((object)this);
+            GC.KeepAlive(this);
         }
 
         /// <summary>

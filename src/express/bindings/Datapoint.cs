@@ -23,18 +23,7 @@ namespace kdrive.express.bindings
         /// </summary>
         public static byte Encode_DPT1([MarshalAs(UnmanagedType.I1)] bool value)
         {
-            int num;
-
-            if (value != false)
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
-
-            return (byte)num;
+            return (byte)(value ? 1 : 0);
         }
 
         /// <summary>

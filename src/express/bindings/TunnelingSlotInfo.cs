@@ -38,27 +38,21 @@ namespace kdrive.express.bindings
         {
             // Bit 0 of the status is the free flag; for example status 5 (binary 101) is free and
             // usable but not authorised.
-            bool result;
-            result = ((status_ & 0x1) != 0);
-            return result;
+            return (status_ & 0x1) != 0;
         }
 
         [return: MarshalAs(UnmanagedType.I1)]
         public bool IsAuthorised()
         {
             // Bit 1 of the status is the authorised flag; status 2 gives true here.
-            bool result;
-            result = (((status_ >> 0x1) & 0x1) != 0);
-            return result;
+            return ((status_ >> 0x1) & 0x1) != 0;
         }
 
         [return: MarshalAs(UnmanagedType.I1)]
         public bool IsUsable()
         {
             // Bit 2 of the status is the usable flag; status 4 gives true here.
-            bool result;
-            result = (((status_ >> 0x2) & 0x1) != 0);
-            return result;
+            return ((status_ >> 0x2) & 0x1) != 0;
         }
     }
 }
