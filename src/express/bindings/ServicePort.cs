@@ -45,8 +45,7 @@ public partial class ServicePort : IDisposable
 	{
 		// A negative timeout wraps to a large unsigned value, so -1 becomes 4294967295
 		// milliseconds.
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_response_timeout(sp_, (uint)timeout))
-;
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_response_timeout(sp_, (uint)timeout));
 	}
 
 ///	
@@ -57,10 +56,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void SetConnectionOriented([MarshalAs(UnmanagedType.U1)] bool connectionOriented)
 	{
-		// The bool goes through int and byte and back, so the native call always gets exactly the
-		// value the caller passed.
-		int s = connectionOriented ? 1 : 0;
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_co(sp_, (byte)s != 0));
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_co(sp_, connectionOriented));
 	}
 
 ///	
@@ -69,10 +65,10 @@ public partial class ServicePort : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public bool IsConnectionOriented()
 	{
-		int s = NativeMethods.kdrive_sp_is_co(sp_) ? 1 : 0;
+		bool connectionOriented = NativeMethods.kdrive_sp_is_co(sp_);
 		// This keeps the object reachable until the native call that reads sp_ has returned.
 		System.GC.KeepAlive(this);
-		return (byte)s != 0;
+		return connectionOriented;
 	}
 
 ///	
@@ -83,8 +79,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void SetMaxApduLength(int maxApduLength)
 	{
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_max_apdu_length(sp_, (uint)maxApduLength))
-;
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_max_apdu_length(sp_, (uint)maxApduLength));
 	}
 
 ///	
@@ -94,8 +89,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void SetExtendedMemoryServicesUsed([MarshalAs(UnmanagedType.U1)] bool extendedUsed)
 	{
-		int s = extendedUsed ? 1 : 0;
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_ext_memory_services_used(sp_, (byte)s != 0));
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_set_ext_memory_services_used(sp_, extendedUsed));
 	}
 
 ///	
@@ -111,8 +105,7 @@ public partial class ServicePort : IDisposable
 	public void RestartDeviceType0(int individualAddress)
 	{
 		// Only the low 16 bits of the address are kept, so 0x11001 is sent as 0x1001.
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_restart_device_type0(sp_, (ushort)individualAddress))
-;
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_restart_device_type0(sp_, (ushort)individualAddress));
 	}
 
 ///	
@@ -127,8 +120,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void SwitchProgMode(int individualAddress, [MarshalAs(UnmanagedType.U1)] bool enable)
 	{
-		int s = enable ? 1 : 0;
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode(sp_, (ushort)individualAddress, (byte)s != 0));
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode(sp_, (ushort)individualAddress, enable));
 	}
 
 ///	
@@ -146,8 +138,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void SwitchProgModeMaskBased(int individualAddress, int maskVersion, [MarshalAs(UnmanagedType.U1)] bool enable)
 	{
-		int s = enable ? 1 : 0;
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode_mask_based(sp_, (ushort)individualAddress, (ushort)maskVersion, (byte)s != 0));
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode_mask_based(sp_, (ushort)individualAddress, (ushort)maskVersion, enable));
 	}
 
 ///	
@@ -162,8 +153,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void SwitchProgModePropertyBased(int individualAddress, [MarshalAs(UnmanagedType.U1)] bool enable)
 	{
-		int s = enable ? 1 : 0;
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode_property_based(sp_, (ushort)individualAddress, (byte)s != 0));
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode_property_based(sp_, (ushort)individualAddress, enable));
 	}
 
 ///	
@@ -178,8 +168,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void SwitchProgModeMemoryMapped(int individualAddress, [MarshalAs(UnmanagedType.U1)] bool enable)
 	{
-		int s = enable ? 1 : 0;
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode_memory_mapped(sp_, (ushort)individualAddress, (byte)s != 0));
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_switch_prog_mode_memory_mapped(sp_, (ushort)individualAddress, enable));
 	}
 
 ///	
@@ -247,8 +236,7 @@ public partial class ServicePort : IDisposable
 ///	
 	public void IndividualAddressProgModeWrite(int newIndividualAddress)
 	{
-		NativeMethods.CheckResult(NativeMethods.kdrive_sp_ind_addr_prog_mode_write(sp_, (ushort)newIndividualAddress))
-;
+		NativeMethods.CheckResult(NativeMethods.kdrive_sp_ind_addr_prog_mode_write(sp_, (ushort)newIndividualAddress));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -278,16 +266,8 @@ public partial class ServicePort : IDisposable
 	[HandleProcessCorruptedStateExceptions]
 	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
-		// Both branches run the same Cleanup, so explicit disposal and collection release the
-		// handle the same way.
-		if (disposing)
-		{
-			Cleanup();
-		}
-		else
-		{
-			Cleanup();
-		}
+		// Explicit disposal and collection release the handle the same way.
+		Cleanup();
 	}
 
 	public void Dispose()
