@@ -225,14 +225,14 @@ namespace kdrive.express.bindings
         }
 
         [SpecialName]
-        protected void raise_TelegramEvent(object value0, byte[] value1)
+        protected void raise_TelegramEvent(object sender, byte[] telegram)
         {
             // Copying to a local first avoids a race with an unsubscribe between the null check
             // and the call.
-            TelegramEventHandler e = this.telegramHandlers_;
-            if (e != null)
+            TelegramEventHandler handlers = this.telegramHandlers_;
+            if (handlers != null)
             {
-                e(value0, value1);
+                handlers(sender, telegram);
             }
         }
 
@@ -255,12 +255,12 @@ namespace kdrive.express.bindings
         }
 
         [SpecialName]
-        protected void raise_NotificationEvent(object value0, AccessPortEvent value1)
+        protected void raise_NotificationEvent(object sender, AccessPortEvent e)
         {
-            NotificationEventHandler e = this.notificationHandlers_;
-            if (e != null)
+            NotificationEventHandler handlers = this.notificationHandlers_;
+            if (handlers != null)
             {
-                e(value0, value1);
+                handlers(sender, e);
             }
         }
 
@@ -285,21 +285,21 @@ namespace kdrive.express.bindings
             // callback returns.
             byte[] bytes = new byte[telegram_len];
             Marshal.Copy((IntPtr)telegram, bytes, 0, (int)telegram_len);
-            TelegramEventHandler local = this.telegramHandlers_;
-            if (local != null)
+            TelegramEventHandler handlers = this.telegramHandlers_;
+            if (handlers != null)
             {
-                local(this, bytes);
+                handlers(this, bytes);
             }
         }
 
         private unsafe void onNotificationCallback(int ap, uint e, void* user_data)
         {
-            AccessPort.NotificationEventHandler local = this.notificationHandlers_;
-            if (local != null)
+            NotificationEventHandler handlers = this.notificationHandlers_;
+            if (handlers != null)
             {
                 // The raw event number is cast straight to AccessPortEvent; values outside the
                 // enum still come through.
-                local(this, (AccessPortEvent)e);
+                handlers(this, (AccessPortEvent)e);
             }
         }
 

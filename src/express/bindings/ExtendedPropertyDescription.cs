@@ -22,7 +22,7 @@ namespace kdrive.express.bindings
           int propertyId,
           int propertyIndex,
           int mainDpt,
-          int subDpt_,
+          int subDpt,
           [MarshalAs(UnmanagedType.I1)]bool writeEnabled,
           int pdt,
           int maxNumberOfElements,
@@ -32,9 +32,7 @@ namespace kdrive.express.bindings
             propertyId_ = propertyId;
             propertyIndex_ = propertyIndex;
             mainDpt_ = mainDpt;
-            // The parameter shares the field's name, so this. is needed; without it the field
-            // would stay zero.
-            this.subDpt_ = subDpt_;
+            subDpt_ = subDpt;
             writeEnabled_ = writeEnabled;
             pdt_ = pdt;
             maxNumberOfElements_ = maxNumberOfElements;

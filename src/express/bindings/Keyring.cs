@@ -50,8 +50,8 @@ namespace kdrive.express.bindings
         }
 
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        private static bool validate(int keyring) {
-          return NativeMethods.CheckResult(keyring);
+        private static bool validate(int e) {
+          return NativeMethods.CheckResult(e);
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]

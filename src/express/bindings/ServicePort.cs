@@ -5,13 +5,13 @@ using System.Runtime.InteropServices;
 namespace kdrive.express.bindings {
 
 public partial class ServicePort : IDisposable
+{
 ///
 ///	Constructor
 ///	<param name="accessPort">
 ///	        Access port on which the service port shall be opened (see AccessPort::AccessPort)
 ///	</param>
 ///
-{
 	public ServicePort(AccessPort accessPort)
 	{
 		// The id returned here is the native handle that every other method passes on; it stays
